@@ -46,7 +46,7 @@ namespace Phonedata
         public PhoneRecord Lookup(string phonenum)
         {
             PhoneRecord record = new PhoneRecord { PhoneNum = phonenum };
-            if (phonenum == null || phonenum.Length < 7)
+            if (phonenum.Length < 7)
             {
                 return record;
             }

@@ -12,8 +12,7 @@ namespace PhoneAttributionDist
         /// <returns>文件扩展名</returns>
         public static string CheckFileExpandedName(string path)
         {
-            string ExpandedName = Path.GetExtension(path);
-            return ExpandedName;
+            return Path.GetExtension(path);
         }
 
         /// <summary>
@@ -34,8 +33,7 @@ namespace PhoneAttributionDist
                 // yields "13780". If the file has fewer than two bytes, the exception is only
                 // logged and a partial or " " result is returned.
                 str = br.ReadByte().ToString();
-                byte buffer = br.ReadByte();
-                str += buffer.ToString();
+                str += br.ReadByte().ToString();
             }
             catch (Exception ex)
             {

@@ -57,8 +57,7 @@ namespace PhoneAttributionDist
         /// <returns>省份--城市--运营商--区号</returns>
         public string OneNumLookup(string phonenum)
         {
-            PhoneData.PhoneRecord phoneRecord = new PhoneData.PhoneRecord();
-            phoneRecord = pd.Lookup(phonenum);
+            PhoneData.PhoneRecord phoneRecord = pd.Lookup(phonenum);
             return string.Format("{0}--{1}--{2}--{3}",phoneRecord.Province,phoneRecord.City,phoneRecord.CardType,phoneRecord.AreaZon);
         }
         /// <summary>
@@ -238,9 +237,8 @@ namespace PhoneAttributionDist
 
 
                 UpdateInfo?.Invoke("开始处理地区...");
-                Dictionary<string, List<PhoneData.PhoneRecord>> ProDic = new Dictionary<string, List<PhoneData.PhoneRecord>>();
-                Dictionary<string, List<PhoneData.PhoneRecord>> AttDic = new Dictionary<string, List<PhoneData.PhoneRecord>>();
-                ProDic = DistByProvince(phoneRecordList);
+                Dictionary<string, List<PhoneData.PhoneRecord>> ProDic = DistByProvince(phoneRecordList);
+                Dictionary<string, List<PhoneData.PhoneRecord>> AttDic;
                 UpdateInfo?.Invoke("开始处理运营商...");
                 foreach (var provinceItem in ProDic)
                 {
@@ -291,8 +289,7 @@ namespace PhoneAttributionDist
 
                 UpdateInfo?.Invoke("开始处理地区...");//数据区分开始
 
-                Dictionary<string, List<PhoneData.PhoneRecord>> proDic = new Dictionary<string, List<PhoneData.PhoneRecord>>();
-                proDic = DistByProvince(phoneRecordList);
+                Dictionary<string, List<PhoneData.PhoneRecord>> proDic = DistByProvince(phoneRecordList);
                 foreach (var item in proDic)
                 {
                     if (isMkDir)
@@ -334,9 +331,8 @@ namespace PhoneAttributionDist
 
 
 
-                Dictionary<string, List<PhoneData.PhoneRecord>> addressDic = new Dictionary<string, List<PhoneData.PhoneRecord>>();
-                addressDic = DistByAttribution(phoneRecordList);
-                foreach (var item in addressDic)
+                Dictionary<string, List<PhoneData.PhoneRecord>> attDic = DistByAttribution(phoneRecordList);
+                foreach (var item in attDic)
                 {
 
                     // Carrier mode ignores isMkDir and always writes flat into the export folder.

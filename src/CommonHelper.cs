@@ -363,11 +363,11 @@ namespace PhoneAttributionDist
                 // Null or empty carriers are grouped under "格式错误". If a carrier value literally
                 // equals that text, ToDictionary throws a duplicate-key error that is reported and
                 // rethrown.
-                Dictionary<string, List<PhoneData.PhoneRecord>> dicb =
+                Dictionary<string, List<PhoneData.PhoneRecord>> attDic =
                     PhoneDataList.GroupBy(x => x.CardType).ToDictionary(t => (string.IsNullOrEmpty(t.Key)) ? "格式错误" : t.Key,
                     k => k.ToList()
                     );
-                return dicb;
+                return attDic;
 
             }
             catch (Exception ex)
@@ -386,11 +386,11 @@ namespace PhoneAttributionDist
             try
             {
                 // The same duplicate-key rule applies here, with the key taken from Province.
-                Dictionary<string, List<PhoneData.PhoneRecord>> dicb =
+                Dictionary<string, List<PhoneData.PhoneRecord>> proDic =
                     PhoneDataList.GroupBy(x => x.Province).ToDictionary(t => (string.IsNullOrEmpty(t.Key))? "格式错误":t.Key ,
                     k => k.ToList()
                     );
-                return dicb;
+                return proDic;
             }
             catch (Exception ex)
             {

@@ -37,7 +37,7 @@ namespace PhoneAttributionDist
                 }
                 return 0;
             }
-            helper.opType = (OperationType)Enum.Parse(typeof(OperationType), args[0]);
+            helper.opType = Enum.Parse<OperationType>(args[0]);
             helper.isMkDir = dirIndex == 1;
             helper.ExportDir = args[dirIndex];
             List<string> pathList = new List<string>();
@@ -49,7 +49,7 @@ namespace PhoneAttributionDist
                 }
                 else
                 {
-                    Console.WriteLine("只支持txt文件：" + path);
+                    helper.UpdateInfo("只支持txt文件：" + path);
                 }
             }
             helper.OldDataPath = pathList.ToArray();
